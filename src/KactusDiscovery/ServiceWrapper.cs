@@ -1,0 +1,27 @@
+using System;
+using System.Configuration;
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    ///  Abre el canal con el servicio tal como lo describe el archivo App.config
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        T canal;
+
+        /// <param name="valueA"> Clave de appSettings que guarda la direccion del servidor</param>
+        /// <param name="valueB"> Nombre del endpoint cliente de system.serviceModel (binding, configuracion y contrato)</param>
+        public ServiceWrapper(String valueA, String valueB)
+        {
+            var fabrica = new ChannelFactory<T>(valueB, new EndpointAddress(ConfigurationManager.AppSettings[valueA]));
+            canal = fabrica.CreateChannel();
+        }
+
+        public T Channel
+        {
+            get { return canal; }
+        }
+    }
+}
