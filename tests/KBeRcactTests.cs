@@ -241,7 +241,7 @@ namespace KBeRcactBD.Tests
         [Fact]
         public void TrasUnaCaidaDisposeNoFalla()
         {
-            BuscarFechaServidorDaLaHoraDelServidor();
+            kactus.BuscarFechaServidor();
             Caida();
             kactus.Dispose();
         }
