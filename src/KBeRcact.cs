@@ -553,7 +553,11 @@ namespace KBeRcactBD
             g_valueA = valueA;
             g_valueB = valueB;
             // The wrapper reads the endpoint and binding by name from App.config. The previous
-            // channel is replaced without being closed.
+            // channel is aborted before it is replaced.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             var channelFactory = new ServiceWrapper<IKBeRcactWCF>(valueA, valueB);
             com = channelFactory.Channel;
         }
