@@ -76,12 +76,10 @@ namespace KBeRcactBD
                 InicializaServer();
                 resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                // A timeout is handled like a dropped connection here, unlike AS_DataRequest and
-                // the other read calls, which report the inactivity message instead of retrying.
-                InicializaServer();
-                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                // A timeout is not retried: the server may already have applied the updates.
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -512,10 +510,10 @@ namespace KBeRcactBD
                 InicializaServer();
                 resultado = com.EjecutarSQL((Object[])pDataIN, out datosSalida, out pStError);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                resultado = com.EjecutarSQL((Object[])pDataIN, out datosSalida, out pStError);
+                // A timeout is not retried: the server may already have run the statement.
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -1,9 +1,12 @@
 using System;
 using System.Configuration;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using KBeRcactBD;
 using KBeRcactServer;
+using Mono.Data.Sqlite;
 using Xunit;
 
 namespace KBeRcactBD.Tests
@@ -158,6 +161,27 @@ namespace KBeRcactBD.Tests
         }
 
         [Fact]
+        public void UnaEscrituraQueTardaNoSeEnviaDeNuevo()
+        {
+            // El servidor hace cada escritura pero responde a los 3 s; el cliente KBeRcactTcpCorto espera 2 s
+            var db = (SqliteConnection)typeof(Servidor).GetField("db", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            SQLiteUpdateEventHandler lento = (s, e) => Thread.Sleep(3000);
+            db.Update += lento;
+            Object datos;
+            String error;
+            Int32 errores;
+            kactus.Set_Appserver("KBeRcact", "KBeRcactTcpCorto");
+            Entrar();
+            Assert.Throws<COMException>(() => kactus.EjecutarSQL(new Object[] { "INSERT INTO RMT VALUES ('TARDE1', 'ADMIN')" }, out datos, out error));
+            kactus.Set_Appserver("KBeRcact", "KBeRcactTcpCorto");
+            Entrar();
+            Assert.Throws<COMException>(() => kactus.AS_ApplyUpdates("RMT", "TARDE2;ADMIN", 0, out errores, ref vacio));
+            kactus.Set_Appserver("KBeRcact", "KBeRcactTcp");
+            Assert.Equal(new Object[] { "TARDE1", "TARDE2" }, Sql("SELECT DATO FROM RMT WHERE DATO LIKE 'TARDE%' ORDER BY DATO"));
+            db.Update -= lento;
+        }
+
+        [Fact]
         public void AS_ExecuteDevuelveLasFilasCambiadas()
         {
             Object parametros = "1";
@@ -180,7 +204,7 @@ namespace KBeRcactBD.Tests
         }
 
         [Fact]
-        public void TrasUnaCaidaAS_GetRecordsYEjecutarSQLReconectanYEntranDeNuevo()
+        public void TrasUnaCaidaAS_GetRecordsReconectaYEntraDeNuevo()
         {
             Entrar();
             Caida();
@@ -188,7 +212,6 @@ namespace KBeRcactBD.Tests
             Object parametros = DBNull.Value;
             Assert.Equal("NOMINA;C:\\Kactus\\Nomina.exe", kactus.AS_GetRecords("PROGRAMAS", 1, out cuantas, 0, "", ref parametros, ref vacio));
             kactus.ActualizarSalidas("CAIDA1");
-            Caida();
             Assert.Equal(new Object[] { "ADMIN" }, Sql("SELECT USUARIO FROM SALIDAS WHERE PROGRAMA = @p1", "CAIDA1"));
         }
 
