@@ -533,9 +533,9 @@ namespace KBeRcactBD
             // channel cannot be reused.
             Set_Appserver(g_valueA, g_valueB);
             // Reconnect logs in again with the last ProgramLogin input, so a retry before any
-            // login passes null to the cast in ProgramLogin. A server result of 1 is treated as a
-            // failed login and its error text is raised as a COM error.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // login passes null to the cast in ProgramLogin. A server result of 1, or the error
+            // text of a connection or timeout failure, is raised as a COM error.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || !String.IsNullOrEmpty(g_Txterror))
             {
                 throw new COMException(g_Txterror);
             }
