@@ -53,8 +53,8 @@ namespace KBeRcactBD
         Object g_data_in;
         Object g_data_out;
         String g_Txterror;
-        String g_valueA;
-        String g_valueB;
+        String g_nombreDireccion;
+        String g_nombreConfiguracion;
         String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public Object AS_ApplyUpdates(String ProviderName, Object Delta, Int32 MaxErrors, out Int32 ErrorCount, ref Object OwnerData)
@@ -531,7 +531,7 @@ namespace KBeRcactBD
             // Reopens the channel with the same address and configuration names last given to
             // Set_Appserver, because the service contract needs a session and a faulted session
             // channel cannot be reused.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_nombreDireccion, g_nombreConfiguracion);
             // Reconnect logs in again with the last ProgramLogin input, so a retry before any
             // login passes null to the cast in ProgramLogin. A server result of 1, or the error
             // text of a connection or timeout failure, is raised as a COM error.
@@ -548,8 +548,8 @@ namespace KBeRcactBD
         /// <param name="valueB"> Nombre de la configuracion a usar tal cual se encuentra en el archivo App.Config</param>
         public void Set_Appserver(String valueA, String valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_nombreDireccion = valueA;
+            g_nombreConfiguracion = valueB;
             // The wrapper reads the endpoint and binding by name from App.config. The previous
             // channel is aborted before it is replaced.
             if (com != null)

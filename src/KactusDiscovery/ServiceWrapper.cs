@@ -11,11 +11,11 @@ namespace KactusDiscovery
     {
         T canal;
 
-        /// <param name="valueA"> Clave de appSettings que guarda la direccion del servidor</param>
-        /// <param name="valueB"> Nombre del endpoint cliente de system.serviceModel (binding, configuracion y contrato)</param>
-        public ServiceWrapper(String valueA, String valueB)
+        /// <param name="nombreDireccion"> Clave de appSettings que guarda la direccion del servidor</param>
+        /// <param name="nombreConfiguracion"> Nombre del endpoint cliente de system.serviceModel (binding, configuracion y contrato)</param>
+        public ServiceWrapper(String nombreDireccion, String nombreConfiguracion)
         {
-            var fabrica = new ChannelFactory<T>(valueB, new EndpointAddress(ConfigurationManager.AppSettings[valueA]));
+            var fabrica = new ChannelFactory<T>(nombreConfiguracion, new EndpointAddress(ConfigurationManager.AppSettings[nombreDireccion]));
             canal = fabrica.CreateChannel();
         }
 
