@@ -294,9 +294,8 @@ namespace KBeRcactBD
                 // The raw login input is kept so InicializaServer can replay the login after a
                 // reconnect. It is stored before the cast, so invalid input is kept as well.
                 g_data_in = p_data_in;
-                Object[] datosEntrada = (Object[])p_data_in;
                 Object[] datosSalida;
-                Int32 resultado = com.ProgramLogin(datosEntrada, out datosSalida, out p_txtError);
+                Int32 resultado = com.ProgramLogin((Object[])p_data_in, out datosSalida, out p_txtError);
                 p_data_out = datosSalida;
                 return resultado;
             }
@@ -418,9 +417,8 @@ namespace KBeRcactBD
         {
             try
             {
-                Object[] programas = (Object[])pArrPrograma;
                 Object[] datosSalida;
-                com.BuscarPathProgramaArreglo(programas, pStParams, pStTipUsua, pStCodUsua, out datosSalida);
+                com.BuscarPathProgramaArreglo((Object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out datosSalida);
                 pDataOUT = datosSalida;
             }
             catch (FaultException ex)
@@ -445,8 +443,7 @@ namespace KBeRcactBD
         {
             try
             {
-                Object[] datosEntrada = (Object[])pDataIN;
-                return com.GenerarRMT(datosEntrada);
+                return com.GenerarRMT((Object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -470,8 +467,7 @@ namespace KBeRcactBD
         {
             try
             {
-                Object[] datosEntrada = (Object[])pDataIN;
-                com.AsignaEmpresa(datosEntrada);
+                com.AsignaEmpresa((Object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -556,8 +552,7 @@ namespace KBeRcactBD
             {
                 ((IClientChannel)com).Abort();
             }
-            var channelFactory = new ServiceWrapper<IKBeRcactWCF>(valueA, valueB);
-            com = channelFactory.Channel;
+            com = new ServiceWrapper<IKBeRcactWCF>(valueA, valueB).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
