@@ -167,18 +167,25 @@ namespace KBeRcactBD.Tests
             var db = (SqliteConnection)typeof(Servidor).GetField("db", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             SQLiteUpdateEventHandler lento = (s, e) => Thread.Sleep(3000);
             db.Update += lento;
-            Object datos;
-            String error;
-            Int32 errores;
-            kactus.Set_Appserver("KBeRcact", "KBeRcactTcpCorto");
-            Entrar();
-            Assert.Throws<COMException>(() => kactus.EjecutarSQL(new Object[] { "INSERT INTO RMT VALUES ('TARDE1', 'ADMIN')" }, out datos, out error));
-            kactus.Set_Appserver("KBeRcact", "KBeRcactTcpCorto");
-            Entrar();
-            Assert.Throws<COMException>(() => kactus.AS_ApplyUpdates("RMT", "TARDE2;ADMIN", 0, out errores, ref vacio));
-            kactus.Set_Appserver("KBeRcact", "KBeRcactTcp");
-            Assert.Equal(new Object[] { "TARDE1", "TARDE2" }, Sql("SELECT DATO FROM RMT WHERE DATO LIKE 'TARDE%' ORDER BY DATO"));
-            db.Update -= lento;
+            try
+            {
+                Object datos;
+                String error;
+                Int32 errores;
+                kactus.Set_Appserver("KBeRcact", "KBeRcactTcpCorto");
+                Entrar();
+                Assert.Throws<COMException>(() => kactus.EjecutarSQL(new Object[] { "INSERT INTO RMT VALUES ('TARDE1', 'ADMIN')" }, out datos, out error));
+                kactus.Set_Appserver("KBeRcact", "KBeRcactTcpCorto");
+                Entrar();
+                Assert.Throws<COMException>(() => kactus.AS_ApplyUpdates("RMT", "TARDE2;ADMIN", 0, out errores, ref vacio));
+                kactus.Set_Appserver("KBeRcact", "KBeRcactTcp");
+                Assert.Equal(new Object[] { "TARDE1", "TARDE2" }, Sql("SELECT DATO FROM RMT WHERE DATO LIKE 'TARDE%' ORDER BY DATO"));
+            }
+            finally
+            {
+                // Si falla, las demas pruebas no deben heredar el servidor lento
+                db.Update -= lento;
+            }
         }
 
         [Fact]
